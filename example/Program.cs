@@ -141,16 +141,18 @@ public static class Program
         aim.sizeDelta = new Vector2(160, 200);
         var dragHint = Text("DragHint", canvas, "拖动");
         dragHint.gameObject.SetActive(false);
-        Set(shoot, "AIAim", aim, "AIshooter", enemyCatapult, "AIAimSpeed", 1.5f,
+        Set(shoot, "AIAim", aim, "AIshooter", enemyCatapult, "AIAimSpeed", 3f,
             "canvas", canvas.GetComponent<Canvas>(), "building", (LayerMask)(1 << BuildingLayer),
             "playerBullet", db.bullets[0], "playerShooter", playerCatapult,
             "audio", shoot.gameObject.AddComponent<AudioSource>(), "dragToTapText", dragHint);
 
         var settings = Add<Settings>("Settings", canvas);
+        var nameError = Text("NameError", settings.transform, "名字太短");
+        nameError.color = new Color(1, 0, 0, 0);
         Set(settings, "soundToggle", Add<Toggle>("Sound", settings.transform),
             "vibroToggle", Add<Toggle>("Vibration", settings.transform),
             "newName", Add<TMP_InputField>("NewName", settings.transform),
-            "error", Text("NameError", settings.transform), "errorColor", new Color(1, 0, 0),
+            "error", nameError, "errorColor", new Color(1, 0, 0),
             "playerScore", player);
         Button("Rename", settings.transform, settings.ChangeName);
 

@@ -337,8 +337,8 @@ namespace UnityEngine
             {
                 var (kind, value) = c switch
                 {
-                    Text t => ("text", ": " + t.text),
-                    TextMeshProUGUI t => ("text", ": " + t.text),
+                    Text t => ("text", ": " + t.text + Faded(t)),
+                    TextMeshProUGUI t => ("text", ": " + t.text + Faded(t)),
                     TMP_InputField f => ("field", ": " + f.text),
                     Slider s => ("slider", $": {s.value:0.##} ({s.minValue:0.##}..{s.maxValue:0.##})"),
                     Toggle t => ("toggle", t.isOn ? ": on" : ": off"),
@@ -355,6 +355,8 @@ namespace UnityEngine
                 Console.WriteLine($"{kind} {c.name}{(n > 0 ? "#" + (n + 1) : "")}{value}");
             }
         }
+
+        private static string Faded(Graphic text) => text.color.a < 0.05f ? " (faded)" : "";
 
         private static string Point(Vector3 p) => p.z > 0 ? $"({p.x:0}, {p.y:0})" : "(behind)";
     }
