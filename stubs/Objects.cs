@@ -38,8 +38,6 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
             Clone(original, parent, null, null);
 

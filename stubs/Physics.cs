@@ -88,7 +88,6 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Collider collider;
     }
 
     public struct Ray
@@ -159,7 +158,7 @@ namespace UnityEngine
                     : null;
                 if (box)
                 {
-                    body.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = box });
+                    body.gameObject.SendMessage("OnCollisionEnter", new Collision());
                 }
             }
         }
