@@ -94,7 +94,7 @@ namespace DG.Tweening
             {
                 return false;
             }
-            while (_items.Count > 0 && (!(_items[0].target is UnityEngine.Object o) || o) && _items[0].Step(-_interval))
+            while (_items.Count > 0 && _items[0].Step(-_interval))
             {
                 _interval = 0;
                 _items.RemoveAt(0);

@@ -47,17 +47,11 @@ public class JobTests
         return output.ToString();
     }
 
-    /// <summary>Press on the loaded ball, drag to the target and release, then wait.</summary>
-    private static string Throw(int x, int y, float wait) =>
-        Play("down 640 257", $"drag {x} {y}", $"up {x} {y}", "wait " + wait, "screen");
-
     private const string Miss = "900 200", Center = "640 425", LeftEdge = "606 430", RightSide = "660 425";
 
-    private static string Throw(string target, float wait = 5)
-    {
-        var xy = target.Split(' ');
-        return Throw(int.Parse(xy[0]), int.Parse(xy[1]), wait);
-    }
+    /// <summary>Press on the loaded ball, drag to the target and release, then wait.</summary>
+    private static string Throw(string target, string wait) =>
+        Play("down 640 257", "drag " + target, "up " + target, "wait " + wait, "screen");
 
     [Fact]
     public void MenuSavesNameLoadsGameAndShowsInterstitial()
@@ -116,7 +110,7 @@ public class JobTests
     public void ComputerThrowsOnItsTurnAndHitsTheBuilding()
     {
         Game();
-        Assert.Contains("敌方的回合", Throw(Miss, 4));
+        Assert.Contains("敌方的回合", Throw(Miss, "4"));
         Play("wait 7");
         Assert.Equal("敌方", GameManager.Instance.activePlayer.GetName());
         Assert.True(GameManager.Instance.activePlayer.GetScore > 0);
@@ -126,7 +120,7 @@ public class JobTests
     public void HitScoresForThrowerPassesTurnAndShowsHalfBarHint()
     {
         Game();
-        var hit = Throw(LeftEdge, 2.6f);
+        var hit = Throw(LeftEdge, "2.6");
         Assert.Contains("vibrate", hit);
         Assert.Contains("text PlayerAdd: +50", hit);
         Assert.Contains("text Message: 玩家的回合", hit);
@@ -140,7 +134,7 @@ public class JobTests
     public void RoundWonByLastHitSavesLevelFliesStarsAndPaysRewards()
     {
         Game();
-        var end = Throw(Center, 10);
+        var end = Throw(Center, "10");
         Assert.Equal(100 + 100 / 7, GameManager.Instance.activePlayer.GetScore);
         Assert.Contains("text Winner: 玩家 获胜!", end);
         Assert.Contains("image Star3: 1", end);
@@ -155,8 +149,8 @@ public class JobTests
     public void NarrowWinEarnsOneStar()
     {
         Game();
-        Throw(Miss, 12);
-        var end = Throw(RightSide, 12);
+        Throw(Miss, "12");
+        var end = Throw(RightSide, "12");
         Assert.Contains("text Winner: 玩家 获胜!", end);
         Assert.Contains("image Star1: 1", end);
         Assert.DoesNotContain("image Star2", end);
@@ -166,8 +160,8 @@ public class JobTests
     public void RoundLostShowsLosePanelAndRetryKeepsLevel()
     {
         Game();
-        Throw(Miss, 12);
-        var end = Throw(Miss, 16);
+        Throw(Miss, "12");
+        var end = Throw(Miss, "16");
         Assert.Contains("text Winner: 敌方 获胜!", end);
         Assert.Contains("button Retry", end);
         Assert.DoesNotContain("button Next", end);
@@ -219,7 +213,7 @@ public class JobTests
         Play("click Sound", "click Vibration");
         Assert.Equal(0, AudioListener.volume);
         Assert.Equal(1, PlayerPrefs.GetInt("Sound"));
-        Assert.DoesNotContain("vibrate", Throw(Center));
+        Assert.DoesNotContain("vibrate", Throw(Center, "5"));
         Play("type NewName ab", "click Rename");
         Assert.Equal("玩家", PlayerPrefs.GetString("PlayerName"));
         Assert.Contains("text PlayerName: Bob", Play("type NewName Bob", "click Rename", "screen"));
