@@ -333,6 +333,7 @@ namespace UnityEngine
         internal static void List()
         {
             var seen = new Dictionary<string, int>();
+            var cam = Camera.main;
             foreach (var c in Engine.Live<Component>())
             {
                 var (kind, value) = c switch
@@ -344,7 +345,7 @@ namespace UnityEngine
                     Toggle t => ("toggle", t.isOn ? ": on" : ": off"),
                     Button _ => ("button", ""),
                     Image i when i.type == Image.Type.Filled => ("image", $": {i.fillAmount:0.##}"),
-                    MeshRenderer _ when Camera.main => ("object", " at " + Point(Camera.main.WorldToScreenPoint(c.transform.position))),
+                    MeshRenderer _ when cam => ("object", " at " + Point(cam.WorldToScreenPoint(c.transform.position))),
                     _ => (null, null)
                 };
                 if (kind == null)
