@@ -47,10 +47,11 @@ public class Stars : StarTarget
     public void AddStars(int stars)
     {
         audio.PlayOneShot(starsGet);
-        // Resets scale before restarting so overlapping punches do not add up and leave the star
-        // scaled.
+        // Kills the playing punch and resets scale before restarting so overlapping punches do not
+        // add up and leave the star scaled.
         if (punch.IsPlaying())
         {
+            punch.Kill();
             star.localScale = startScale;
             punch = star.DOPunchScale(Vector3.one * 0.4f, 0.5f, 4, 1);
             punch.Restart();

@@ -24,6 +24,8 @@ namespace DG.Tweening
 
         public bool IsPlaying() => !paused && !complete;
 
+        public void Kill() => DOTween.tweens.Remove(this);
+
         public void Restart()
         {
             elapsed = loop = 0;
