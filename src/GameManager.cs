@@ -344,7 +344,7 @@ public class GameManager : MonoBehaviour
 		IsPlaying = false;
 		// The last-hit bonus is one seventh of the max score in integer division, so a max of 700
 		// gives 70.
-		activePlayer.AddScore((int)_maxScore / 7, string.Format("+ 最后一次命中加{0} ", _maxScore / 7));
+		activePlayer.AddScore(_maxScore / 7, string.Format("+ 最后一次命中加{0} ", _maxScore / 7));
 		// A tie counts as a player win.
 		IsWinner = player.GetScore >= enemy.GetScore;
 		string winner = IsWinner ? player.GetName() : enemy.GetName();
@@ -379,7 +379,7 @@ public class GameManager : MonoBehaviour
 					// 1..3, with a zero enemy score counted as 1. For example, 500 against 200
 					// gives 2.
 					int summ = enemy.GetScore <= 0 ? 1 : enemy.GetScore;
-					int star = (int)Mathf.Clamp(player.GetScore / summ, 1, 3);
+					int star = Mathf.Clamp(player.GetScore / summ, 1, 3);
 					
 					win.Win(star);
 					LogLevelCompleteEvent(CurrentLevel);

@@ -21,7 +21,6 @@ public class Loader : MonoBehaviour
     void Start()
     {
         
-		var hasName = PlayerPrefs.HasKey("PlayerName");
 		playerName.transform.parent.gameObject.SetActive(true);
 		slider.gameObject.SetActive(false);
         // The interstitial is delayed 4.5 s while ADManager's isshow is false, and 1.5 s
