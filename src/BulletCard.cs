@@ -102,11 +102,11 @@ public class BulletCard : MonoBehaviour
         {
             // Deselects the other cards without animation, so their sound and empty-shake checks
             // are skipped.
-            foreach (var cards in transform.parent.GetComponentsInChildren<BulletCard>())
+            foreach (var card in transform.parent.GetComponentsInChildren<BulletCard>())
             {
-                if (cards != this)
+                if (card != this)
                 {
-                    cards.Select(false, false);
+                    card.Select(false, false);
                 }
             }
             GameManager.Instance.Shooter.SetBullet(bullet);

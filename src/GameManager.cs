@@ -378,8 +378,8 @@ public class GameManager : MonoBehaviour
 					// Stars are the player score divided by the enemy score (integer), clamped to
 					// 1..3, with a zero enemy score counted as 1. For example, 500 against 200
 					// gives 2.
-					int summ = enemy.GetScore <= 0 ? 1 : enemy.GetScore;
-					int star = Mathf.Clamp(player.GetScore / summ, 1, 3);
+					int enemyScore = enemy.GetScore <= 0 ? 1 : enemy.GetScore;
+					int star = Mathf.Clamp(player.GetScore / enemyScore, 1, 3);
 					
 					win.Win(star);
 					LogLevelCompleteEvent(CurrentLevel);

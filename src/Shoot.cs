@@ -38,7 +38,7 @@ public class Shoot : MonoBehaviour
     private Bullet bullet;
     public bool interactable;
     private bool canShoot;
-    private bool _ai;
+    private bool _aiHasShot;
 
     [SerializeField] private TextMeshProUGUI dragToTapText;
     private static bool dragToTap;
@@ -59,9 +59,9 @@ public class Shoot : MonoBehaviour
         Time.timeScale = time;
     }
 
-    public void Init(bool ai)
+    public void Init(bool aiHasShot)
     {
-        _ai = ai;
+        _aiHasShot = aiHasShot;
         // Only the computer's catapult is loaded here; the player's holder is filled through
         // SetBullet when a card is selected.
         LoadBullet(GameDB.Instance.bullets[0], AIshooter.ballHolder);
@@ -79,9 +79,9 @@ public class Shoot : MonoBehaviour
         if (!GameManager.Instance.IsPlaying) return;
         if (interactable)
         {
-            // Here _ai acts as a per-turn flag for the player: set false after a player launch, so
-            // a new aim starts only after the turn is handed back and CanShoot is called.
-            if (Input.GetMouseButtonDown(0) && _ai && canShoot)
+            // _aiHasShot is cleared by a player launch, so a new aim starts only after the computer
+            // has shot in turn and CanShoot is called.
+            if (Input.GetMouseButtonDown(0) && _aiHasShot && canShoot)
             {
                 SetUpAim(Input.mousePosition, playerShooter.ballHolder, playerBullet);
                 canShoot = false;
@@ -97,7 +97,7 @@ public class Shoot : MonoBehaviour
             }
             else if (Input.touchCount > 0)
             {
-                if (Input.GetTouch(0).phase == TouchPhase.Began && _ai && canShoot)
+                if (Input.GetTouch(0).phase == TouchPhase.Began && _aiHasShot && canShoot)
                 {
                     SetUpAim(Input.GetTouch(0).position, playerShooter.ballHolder, playerBullet);
                     canShoot = false;
@@ -117,9 +117,9 @@ public class Shoot : MonoBehaviour
                 return;
             }
         }
-        else if (!_ai)
+        else if (!_aiHasShot)
         {
-            _ai = true;
+            _aiHasShot = true;
             StartCoroutine(AIShoot());
         }
     }
@@ -160,7 +160,7 @@ public class Shoot : MonoBehaviour
         bulletObj = null;
         if (interactable)
         {
-            _ai = false;
+            _aiHasShot = false;
             // Ammo is spent only for player shots; the card count drops by one and is saved.
             BulletSelector.Instance.AddBullet(bullet.name, -1);
         }
@@ -278,11 +278,11 @@ public class Shoot : MonoBehaviour
         yield return new WaitUntil(() => GameManager.Instance.IsPlaying);
         yield return new WaitForSeconds(Random.Range(0.2f, 0.4f));
         var aim = GetTargetPoint();
-        Vector3 vector3 = new Vector3(Random.value, Random.value, 0);
+        Vector3 detour = new Vector3(Random.value, Random.value, 0);
         float aiming = 0f;
         // Random.value is non-negative, so the detour always lies up and right of the target, up
         // to 5% of screen width away.
-        var firstPoint = aim + vector3 * (Screen.width * Random.Range(0.01f, 0.05f));
+        var firstPoint = aim + detour * (Screen.width * Random.Range(0.01f, 0.05f));
         while (aiming < 0.8f)
         {
             aiming += Time.deltaTime * AIAimSpeed;
