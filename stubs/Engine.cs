@@ -391,7 +391,6 @@ namespace UnityEngine
             ? System.IO.File.ReadAllLines(File).Select(l => l.Split('\t', 2)).ToDictionary(p => p[0], p => p[1])
             : new Dictionary<string, string>();
 
-        public static bool HasKey(string key) => values.ContainsKey(key);
         public static int GetInt(string key, int defaultValue = 0) =>
             values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
         public static string GetString(string key, string defaultValue = "") =>
